@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[AddComponentMenu(""), DisallowMultipleComponent]
+public class DeformerSystemNode : MonoBehaviour
+{
+}
