@@ -76,6 +76,41 @@ public abstract partial class DeformerJoint<T> : DeformerJoint where T : Joint
 		CreateJoint();
 	}
 
+	private void CreateJoint()
+	{
+		if ((bool)system && (bool)connectedSystem && system != connectedSystem)
+		{
+			joint = system.gameObject.AddComponent<T>();
+			joint.connectedBody = connectedSystem.body;
+			joint.autoConfigureConnectedAnchor = false;
+			UpdateAnchors();
+			SetupJoint();
+		}
+	}
+
+	private void UpdateAnchors()
+	{
+		joint.anchor = joint.transform.InverseTransformPoint(deformer.transform.TransformPoint(positionTracker.position));
+		joint.connectedAnchor = connectedSystem.transform.InverseTransformPoint(connectedDeformer.transform.TransformPoint(connectedPositionTracker.position));
+	}
+
+	private void UpdateConnection()
+	{
+		if (!deformer.awake && !connectedDeformer.awake)
+		{
+			return;
+		}
+		deformation = positionTracker.deformationSum + connectedPositionTracker.deformationSum;
+		if (deformation > strength)
+		{
+			Object.Destroy(this);
+		}
+		else if ((bool)joint)
+		{
+			UpdateAnchors();
+		}
+	}
+
 	private void DestroyJoint()
 	{
 		if ((bool)joint)
