@@ -28,6 +28,7 @@ public class DeformablePlate : MonoBehaviour {
     }
 
     void LateUpdate() {
+        UpdateMesh();
     }
 
     void OnDrawGizmos() {

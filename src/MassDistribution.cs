@@ -49,7 +49,7 @@ public struct MassDistribution
 		MassDistribution m;
 		m = new MassDistribution();
 
-		float cylinderHeight = height - radius;
+		float cylinderHeight = height - 2 * radius;
 
 		float cylinderMass = Mathf.PI * radius * radius * cylinderHeight * density;
 		float sphereMass = 4 / 3f * Mathf.PI * radius * radius * radius * density;
@@ -90,7 +90,7 @@ public struct MassDistribution
 		centerOfMass = m.MultiplyPoint3x4(centerOfMass);
 		var s = new Vector3(m.GetColumn(0).magnitude, m.GetColumn(1).magnitude, m.GetColumn(2).magnitude);
 		var n = new Matrix4x4(m.GetColumn(0) / s[0], m.GetColumn(1) / s[1], m.GetColumn(2) / s[2], new Vector4(0,0,0,1));
-		inertiaTensor = n.transpose * inertiaTensor * n;
+		inertiaTensor = n * inertiaTensor * n.transpose;
 	}
 
 	public static MassDistribution Transform(MassDistribution distribution, Matrix4x4 m)
@@ -128,7 +128,7 @@ public struct MassDistribution
 		body.mass = mass; // Set this before everything else!
 		body.centerOfMass = centerOfMass;
 		var rot = Diagonalizer(inertiaTensor);
-		var m = Matrix4x4.Rotate(body.rotation);
+		var m = Matrix4x4.Rotate(rot);
 		var diagonal = Diagonal(m.transpose * inertiaTensor * m);
 		if (diagonal.x > 0 && diagonal.y > 0 && diagonal.z > 0)
 		{
