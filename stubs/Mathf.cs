@@ -25,13 +25,12 @@ namespace UnityEngine
 		public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
 		public static int FloorToInt(float f) => (int)MathF.Floor(f);
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-		public static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0, length);
+		static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0, length);
 		public static float DeltaAngle(float current, float target)
 		{
 			float d = Repeat(target - current, 360);
 			return d > 180 ? d - 360 : d;
 		}
-		public static bool Approximately(float a, float b) => Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), float.Epsilon * 8);
 		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
 		{
 			float dt = Time.deltaTime, omega = 2 / Max(0.0001f, smoothTime), c = current - target;

@@ -63,7 +63,7 @@ public class EffectTests
 			var b = Line(e);
 			for (int k = 1; k < 20; k++)
 			{
-				Assert.True(b[k].magnitude <= 0.4f);
+				Assert.True(b[k].magnitude <= 0.3001f || (2 * b[k - 1] - b[k]).magnitude > 0.2999f);
 				Assert.Equal(0, Vector3.Distance(k < 15 ? a[k + 5] : b[k - 1] + (b[k] - b[k - 1]).normalized * (i < 24 ? 0.1f : 0), b[k]), 4);
 			}
 		}
