@@ -98,7 +98,6 @@ namespace UnityEngine
 		public static Color cyan => new Color(0, 1, 1);
 		public static Color grey => new Color(0.5f, 0.5f, 0.5f);
 		public static Color magenta => new Color(1, 0, 1);
-		public override string ToString() => FormattableString.Invariant($"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})");
 	}
 
 	public struct Bounds
@@ -117,7 +116,6 @@ namespace UnityEngine
 		public Vector3 min => center - extents;
 		public Vector3 max => center + extents;
 		public bool Intersects(Bounds o) => min.x <= o.max.x && max.x >= o.min.x && min.y <= o.max.y && max.y >= o.min.y && min.z <= o.max.z && max.z >= o.min.z;
-		public bool Contains(Vector3 p) => min.x <= p.x && p.x <= max.x && min.y <= p.y && p.y <= max.y && min.z <= p.z && p.z <= max.z;
 		public Vector3 ClosestPoint(Vector3 p) => Vector3.Min(Vector3.Max(p, min), max);
 		public void Encapsulate(Vector3 p)
 		{
@@ -125,7 +123,6 @@ namespace UnityEngine
 			center = (lo + hi) * 0.5f;
 			extents = (hi - lo) * 0.5f;
 		}
-		public override string ToString() => $"Center: {center}, Extents: {extents}";
 	}
 
 	public struct Keyframe

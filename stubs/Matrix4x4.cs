@@ -95,12 +95,5 @@ namespace UnityEngine
 			return m;
 		}
 		public static Vector4 operator *(Matrix4x4 m, Vector4 v) => m.GetColumn(0) * v.x + m.GetColumn(1) * v.y + m.GetColumn(2) * v.z + m.GetColumn(3) * v.w;
-		public override string ToString()
-		{
-			var s = "";
-			for (int i = 0; i < 16; i++)
-				s += FormattableString.Invariant($"{this[i / 4, i % 4]:F5}") + (i % 4 == 3 ? "\n" : "\t");
-			return s;
-		}
 	}
 }
