@@ -95,9 +95,22 @@ namespace UnityEngine
 	{
 		public float mass = 1, maxAngularVelocity = 7, maxDepenetrationVelocity = 10;
 		public Vector3 velocity, angularVelocity;
-		public bool isKinematic;
+		bool kinematic;
 		public Quaternion inertiaTensorRotation = Quaternion.identity;
 		Vector3? com, inertia;
+
+		public bool isKinematic
+		{
+			get => kinematic;
+			set
+			{
+				if (value)
+				{
+					velocity = angularVelocity = Vector3.zero;
+				}
+				kinematic = value;
+			}
+		}
 
 		public Vector3 position { get => transform.position; set => transform.position = value; }
 

@@ -31,7 +31,8 @@ namespace UnityEngine
 				SetParentRaw(value);
 				position = p;
 				rotation = r;
-				var ps = value ? value.lossyScale : Vector3.one;
+				localScale = Vector3.one;
+				var ps = lossyScale;
 				localScale = new Vector3(s.x / ps.x, s.y / ps.y, s.z / ps.z);
 				SendParentChanged(this);
 			}
@@ -92,7 +93,12 @@ namespace UnityEngine
 
 		public Vector3 lossyScale
 		{
-			get { return parentField ? Vector3.Scale(parentField.lossyScale, localScale) : localScale; }
+			get
+			{
+				var m = localToWorldMatrix;
+				var back = Quaternion.Inverse(rotation);
+				return new Vector3((back * (Vector3)m.GetColumn(0)).x, (back * (Vector3)m.GetColumn(1)).y, (back * (Vector3)m.GetColumn(2)).z);
+			}
 		}
 
 		public Vector3 eulerAngles

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -37,11 +38,11 @@ public class ImpactCrunchTests
 		Assert.Equal(4, u[0].body.mass, 3);
 		Assert.Equal(6, u[1].body.mass, 3);
 		Assert.Equal(1.5f, u[1].body.velocity.z, 3);
-		var v = b.velocity.z;
+		var p = u.Sum(x => x.body.mass * x.body.velocity.z);
 		Player.Frame();
 		Assert.False(b.isKinematic);
 		Assert.False(u[0].body);
-		Assert.Equal(v + 1.5f, b.velocity.z, 3);
+		Assert.Equal(p / b.mass, b.velocity.z, 3);
 	}
 
 	[Fact]

@@ -26,17 +26,17 @@ public class NormalizeScaleTests
 		c.gameObject.AddComponent<NormalizeScale>();
 		p.SetActive(true);
 		Player.Frame();
-		Assert.Equal(Vector3.one, p.transform.lossyScale);
-		Assert.Equal(Vector3.one, c.lossyScale);
-		Assert.Equal(new Vector3(1, 0.5f, 2), p.GetComponent<MeshCollider>().sharedMesh.vertices.Aggregate(Vector3.Max));
-		Assert.Equal(new Vector3(1, 0.5f, 2), Max(p.transform));
-		Assert.Equal(new Vector3(1, 1, 2), Max(c));
-		Assert.Equal(Vector3.one / 2, m.vertices.Aggregate(Vector3.Max));
-		Assert.Equal(new Vector3(2, 1, 4), c.position);
+		World.Near(Vector3.one, p.transform.lossyScale);
+		World.Near(Vector3.one, c.lossyScale);
+		World.Near(new Vector3(1, 0.5f, 2), p.GetComponent<MeshCollider>().sharedMesh.vertices.Aggregate(Vector3.Max));
+		World.Near(new Vector3(1, 0.5f, 2), Max(p.transform));
+		World.Near(new Vector3(2, 1, 1), Max(c));
+		World.Near(Vector3.one / 2, m.vertices.Aggregate(Vector3.Max));
+		World.Near(new Vector3(2, 1, 4), c.position);
 		Assert.True(Quaternion.Angle(c.rotation, Quaternion.Euler(0, 90, 0)) < 0.01f);
-		Assert.Equal(1, k.radius);
-		Assert.Equal(6, k.height);
-		Assert.Equal(new Vector3(0, 0, 4), k.center);
+		Assert.Equal(1, k.radius, 4);
+		Assert.Equal(6, k.height, 4);
+		World.Near(new Vector3(0, 0, 4), k.center);
 		Assert.Empty(p.transform.GetComponentsInChildren<NormalizeScale>());
 	}
 }

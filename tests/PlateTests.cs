@@ -7,7 +7,6 @@ public class PlateTests
 {
 	static (int, int) E(int a, int b) => a < b ? (a, b) : (b, a);
 
-	static void Near(Vector3 a, Vector3 b) => Assert.True(Vector3.Distance(a, b) < 1e-4f);
 
 	[Fact]
 	public void DeformablePlate()
@@ -53,7 +52,7 @@ public class PlateTests
 			for (int i = 0; i < 3; i++)
 			{
 				int a = x[i], b = x[(i + 1) % 3];
-				Near(pts[i].transform.localPosition, (v[a] + v[b]) / 2);
+				World.Near(pts[i].transform.localPosition, (v[a] + v[b]) / 2);
 				var e = E(a, b);
 				if (!edges.ContainsKey(e))
 				{
@@ -76,7 +75,7 @@ public class PlateTests
 		for (int i = 0; i < v.Length; i++)
 		{
 			float share = secs[0].vertices.Contains(i) ? 1f / t.Count(n => n == i) : 0;
-			Near(w[i], v[i] + d * share);
+			World.Near(w[i], v[i] + d * share);
 		}
 	}
 
@@ -135,16 +134,16 @@ public class PlateTests
 		var m = rp.meshFilter.mesh;
 		Assert.Equal(new[] { 0, 1, 2, 0, 2, 3 }, m.triangles);
 		var e = new Vector3(0, 0, 0.005f);
-		Near(m.vertices[0], e - Vector3.forward);
-		Near(m.vertices[2], new Vector3(1, 1, -1));
-		Near(s.transform.position, e);
-		Near(s.transform.forward, (new Vector3(1, 1, 0) - e).normalized);
+		World.Near(m.vertices[0], e - Vector3.forward);
+		World.Near(m.vertices[2], new Vector3(1, 1, -1));
+		World.Near(s.transform.position, e);
+		World.Near(s.transform.forward, (new Vector3(1, 1, 0) - e).normalized);
 		Assert.Equal((new Vector3(1, 1, 0) - e).magnitude / 2, s.transform.localScale.z, 4);
 		var d = Vector3.right - u.transform.position;
-		Near(u.transform.forward, d.normalized);
+		World.Near(u.transform.forward, d.normalized);
 		Assert.Equal(d.magnitude, u.transform.localScale.z, 4);
 		Object.Destroy(b.GetComponent<DeformableJoint>());
 		Player.Run(0.04f);
-		Near(m.vertices[0], -Vector3.forward);
+		World.Near(m.vertices[0], -Vector3.forward);
 	}
 }
