@@ -48,6 +48,10 @@ public class DeepParentChangedListener : MonoBehaviour
 
 	private void OnTransformParentChanged()
 	{
+		if ((bool)parent && parent.transform == base.transform.parent)
+		{
+			return;
+		}
 		DeepParentChangedListener deepParentChangedListener = parent;
 		if (onParentChanged != null)
 		{

@@ -211,7 +211,7 @@ public class Deformer : DeformerBase
 			CalculateMassDistribution();
 			if ((bool)system)
 			{
-				system.body.position -= (massDistribution.centerOfMass - centerOfMass) * massDistribution.mass / system.body.mass;
+				system.body.position -= base.transform.TransformVector(massDistribution.centerOfMass - centerOfMass) * massDistribution.mass / system.body.mass;
 			}
 			collidersDirty = false;
 		}

@@ -8,7 +8,7 @@ public class DontCollideWithOverlapping : MonoBehaviour {
         foreach (var cap in GetComponentsInChildren<CapsuleCollider>()) {
             var dir = default(Vector3);
             dir[cap.direction] = 1;
-            var overlaps = Physics.OverlapCapsule(cap.transform.TransformPoint(cap.center - cap.height * dir), cap.transform.TransformPoint(cap.center + cap.height * dir), cap.radius);
+            var overlaps = Physics.OverlapCapsule(cap.transform.TransformPoint(cap.center - (cap.height / 2 - cap.radius) * dir), cap.transform.TransformPoint(cap.center + (cap.height / 2 - cap.radius) * dir), cap.radius);
             foreach (var overlap in overlaps) {
                 Physics.IgnoreCollision(cap, overlap);
             }

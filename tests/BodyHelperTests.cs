@@ -34,4 +34,26 @@ public class BodyHelperTests
 		Assert.Equal(new Vector3(0, 2, 0), d.angularVelocity);
 		Assert.Equal("Bot: Wall (UnityEngine.MeshCollider), (0.0, 0.0, -3.0), (0.0, 0.0, 3.0), (0.0, 0.0, -3.0)\n", w.ToString().Replace("\r", ""));
 	}
+
+	[Fact]
+	public void CapsuleIgnoresOnlyWhatOverlapsIt()
+	{
+		World.Load();
+		var g = new GameObject("Capsule");
+		g.SetActive(false);
+		var k = g.AddComponent<CapsuleCollider>();
+		k.direction = 1;
+		k.radius = 0.25f;
+		k.height = 1;
+		g.AddComponent<DontCollideWithOverlapping>();
+		var r = g.AddComponent<Rigidbody>();
+		Arena.Box("Stuck", Vector3.one * 0.2f, new Vector3(0, 0.45f, 0), null);
+		Arena.Box("Ceiling", new Vector3(2, 0.2f, 2), new Vector3(0, 0.71f, 0), null);
+		g.SetActive(true);
+		r.velocity = Vector3.up;
+		Player.Run(0.05f);
+		Assert.Equal(1, r.velocity.y, 4);
+		Player.Run(0.2f);
+		Assert.Equal(0, r.velocity.y, 4);
+	}
 }

@@ -38,4 +38,24 @@ public class DeformOnCollideTests
 		Assert.Equal(0, deformer.totalDeformation);
 		Assert.Equal(0.25f, deformer.GetComponent<MeshCollider>().sharedMesh.vertices.Max(v => v.z), 4);
 	}
+
+	[Fact]
+	public void DentOnATurnedSystemKeepsItsWorldCenterOfMass()
+	{
+		World.Load();
+		var system = new GameObject("Body");
+		system.SetActive(false);
+		system.AddComponent<DeformerSystem>();
+		var deformer = Arena.Box("Part", Vector3.one * 0.5f, new Vector3(0.5f, 0, 0), system.transform).AddComponent<Deformer>();
+		system.transform.rotation = Quaternion.Euler(0, 90, 0);
+		system.SetActive(true);
+		Player.Frame();
+		var body = system.GetComponent<Rigidbody>();
+		var before = body.worldCenterOfMass;
+		Assert.True(deformer.DeformMagnitude(deformer.transform.TransformPoint(new Vector3(0.25f, 0, 0.25f)), -deformer.transform.forward, 0.1f));
+		Player.Frame();
+		Player.Frame();
+		Assert.True(deformer.massDistribution.centerOfMass.magnitude > 0.005f);
+		World.Near(before, body.worldCenterOfMass);
+	}
 }

@@ -32,6 +32,31 @@ public class HierarchyTests
 		}
 	}
 
+	[Fact]
+	public void MovingAnAncestorGivesEachHandlerOneEventAtItsLevel()
+	{
+		World.Load();
+		Transform t = null;
+		foreach (var name in new[] { "Robot", "Torso", "Shoulder", "Arm", "Hand" })
+		{
+			var n = new GameObject(name).transform;
+			n.parent = t;
+			t = n;
+		}
+		var log = new List<(string, Transform, Transform, int)>();
+		foreach (var s in new[] { t.gameObject.AddComponent<QuitGame>(), t.parent.gameObject.AddComponent<QuitGame>() })
+		{
+			s.AddOnDeepParentChanged((o, n, l) => log.Add((s.name, o, n, l)));
+		}
+		var shoulder = t.parent.parent;
+		var torso = shoulder.parent;
+		var bench = new GameObject("Bench").transform;
+		shoulder.parent = bench;
+		Assert.Equal(2, log.Count);
+		Assert.Contains(("Hand", torso, bench, 2), log);
+		Assert.Contains(("Arm", torso, bench, 1), log);
+	}
+
 	static DeformaNode[] Chain()
 	{
 		World.Load();
