@@ -7,7 +7,6 @@ public class PlateTests
 {
 	static (int, int) E(int a, int b) => a < b ? (a, b) : (b, a);
 
-
 	[Fact]
 	public void DeformablePlate()
 	{
