@@ -30,7 +30,8 @@ public class DeepParentChangedListener : MonoBehaviour
 	{
 		if ((bool)base.transform.parent)
 		{
-			parent = (base.transform.parent.GetComponent<DeepParentChangedListener>() ?? base.transform.parent.gameObject.AddComponent<DeepParentChangedListener>());
+			parent = base.transform.parent.GetComponent<DeepParentChangedListener>();
+			parent = ((bool)parent ? parent : base.transform.parent.gameObject.AddComponent<DeepParentChangedListener>());
 			parent.OnParentChanged += DeepParentChanged;
 			return;
 		}
@@ -59,7 +60,8 @@ public class DeepParentChangedListener : MonoBehaviour
 		}
 		if ((bool)base.transform.parent)
 		{
-			parent = (base.transform.parent.GetComponent<DeepParentChangedListener>() ?? base.transform.parent.gameObject.AddComponent<DeepParentChangedListener>());
+			parent = base.transform.parent.GetComponent<DeepParentChangedListener>();
+			parent = ((bool)parent ? parent : base.transform.parent.gameObject.AddComponent<DeepParentChangedListener>());
 			parent.OnParentChanged += DeepParentChanged;
 		}
 		else

@@ -41,7 +41,7 @@ public class ElectricMotor : MonoBehaviour {
         }
 
         if(sound) {
-            if(joint.joint) {
+            if(joint && joint.joint) {
                 sound.pitch = Mathf.SmoothDamp(sound.pitch, joint.joint.velocity / maxVelocity * 1f, ref pitchVelocity, 0.05f);
                 // Volume peaks once the absolute pitch reaches 0.5; with the defaults that peak is
                 // 0.01 * 1200 * 40 / 100000 = 0.0048.
@@ -63,7 +63,7 @@ public class ElectricMotor : MonoBehaviour {
             float targetVelocity = targetThrottle * maxVelocity;
 
             if(joint.joint.useLimits) {
-                targetVelocity = Mathf.Clamp(targetVelocity, (joint.joint.limits.min - joint.joint.angle) * Time.fixedDeltaTime, (joint.joint.limits.max - joint.joint.angle) * Time.fixedDeltaTime);
+                targetVelocity = Mathf.Clamp(targetVelocity, (joint.joint.limits.min - joint.joint.angle) / Time.fixedDeltaTime, (joint.joint.limits.max - joint.joint.angle) / Time.fixedDeltaTime);
             }
 
             float deltaVel = targetVelocity * Mathf.Deg2Rad - relVel;
@@ -71,8 +71,8 @@ public class ElectricMotor : MonoBehaviour {
             // Effective inertia about the axis: the axis is turned into the body's principal
             // frame, scaled by the diagonal tensor, turned back to world space and projected onto
             // the axis.
-            float effInertiaA = Vector3.Dot(a.transform.TransformVector(Quaternion.Inverse(a.inertiaTensorRotation) * Vector3.Scale(a.inertiaTensor, (a.inertiaTensorRotation * a.transform.InverseTransformVector(axis)))), axis);
-            float effInertiaB = Vector3.Dot(b.transform.TransformVector(Quaternion.Inverse(b.inertiaTensorRotation) * Vector3.Scale(b.inertiaTensor, (b.inertiaTensorRotation * b.transform.InverseTransformVector(axis)))), axis);
+            float effInertiaA = Vector3.Dot(a.transform.TransformVector(a.inertiaTensorRotation * Vector3.Scale(a.inertiaTensor, (Quaternion.Inverse(a.inertiaTensorRotation) * a.transform.InverseTransformVector(axis)))), axis);
+            float effInertiaB = Vector3.Dot(b.transform.TransformVector(b.inertiaTensorRotation * Vector3.Scale(b.inertiaTensor, (Quaternion.Inverse(b.inertiaTensorRotation) * b.transform.InverseTransformVector(axis)))), axis);
             
             // Torque that closes deltaVel in one fixed step, shared through both bodies' reduced
             // inertia, then capped by the torque setting.

@@ -51,8 +51,10 @@ public class ImpactCrunch : MonoBehaviour
 	                                       point, ForceMode.Impulse);
 					
 			}
-			Decompose ();
-			StartCoroutine(RecomposeAfterFixedUpdates(2));
+			if (!decomposed) {
+				Decompose ();
+				StartCoroutine(RecomposeAfterFixedUpdates(2));
+			}
 		}
 	}
 	System.Collections.IEnumerator RecomposeAfterFixedUpdates(int n) {

@@ -41,6 +41,11 @@ public class OverviewCamera : MonoBehaviour {
         var camera = GetComponent<Camera>();
 
         var boards = GameObject.FindGameObjectsWithTag("ControlBoard");
+        if(boards.Length == 0) {
+            transform.position = oldPosition;
+            transform.eulerAngles = oldRotation;
+            return;
+        }
 
         Vector3 min = Vector3.positiveInfinity;
         Vector3 max = Vector3.negativeInfinity;

@@ -35,6 +35,26 @@ public class BotTests
 	}
 
 	[Fact]
+	public void PowerDrawUsesPrincipalInertiaAndLimits()
+	{
+		Bot(out var m);
+		Rigidbody a = m.joint.system.body, b = m.joint.connectedSystem.body;
+		a.angularVelocity = b.angularVelocity = Vector3.zero;
+		a.inertiaTensor = new Vector3(1, 4, 9);
+		a.inertiaTensorRotation = Quaternion.AngleAxis(120, Vector3.one);
+		b.inertiaTensor = Vector3.one * 9;
+		b.inertiaTensorRotation = Quaternion.identity;
+		m.targetThrottle = m.normalizedTorque = 1;
+		m.maxTorque = 1e5f;
+		float w = 1200 * Mathf.Deg2Rad;
+		Assert.Equal(w * 4.5f / 0.02f * w, m.PowerDraw(), 0);
+		var j = m.joint.joint;
+		j.useLimits = true;
+		j.limits = new JointLimits { min = -10, max = 10 };
+		Assert.Equal((10 - j.angle) / 0.02f * Mathf.Deg2Rad * 4.5f / 0.02f * w, m.PowerDraw(), 0);
+	}
+
+	[Fact]
 	public void AxesMixAndTorqueBasedControl()
 	{
 		var c = Bot(out var m);

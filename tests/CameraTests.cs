@@ -13,6 +13,8 @@ public class CameraTests
 		var cam = c.AddComponent<Camera>();
 		c.AddComponent<OverviewCamera>().maxXAngle = 60;
 		c.SetActive(true);
+		Player.Frame();
+		World.Near(new Vector3(0, 5, -8), c.transform.position);
 		var b = new[] { new Vector3(-30, 0, -20), new Vector3(30, 0, -20), new Vector3(0, 1, 30) };
 		foreach (var p in b)
 		{
