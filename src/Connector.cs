@@ -70,11 +70,11 @@ public class Connector : DeformerSystemNode
 
 	public void Detach(Deformer deformer)
 	{
-		int num = connections.FindIndex((Connection c) => c.deformer == deformer);
-		if (num >= 0)
+		int index = connections.FindIndex((Connection c) => c.deformer == deformer);
+		if (index >= 0)
 		{
-			connections[num].deformer.ReleaseTrackedPosition(connections[num].tracker);
-			connections.RemoveAt(num);
+			connections[index].deformer.ReleaseTrackedPosition(connections[index].tracker);
+			connections.RemoveAt(index);
 			deformer.connections.Remove(this);
 			if ((bool)system)
 			{
@@ -85,19 +85,18 @@ public class Connector : DeformerSystemNode
 
 	private void Start()
 	{
-		foreach (Deformer item in _deformers)
+		foreach (Deformer deformer in _deformers)
 		{
-			Attach(item);
+			Attach(deformer);
 		}
 		if (autoConnect)
 		{
-			Collider[] array = Physics.OverlapSphere(base.transform.position, autoConnectRadius);
-			foreach (Collider collider in array)
+			foreach (Collider collider in Physics.OverlapSphere(base.transform.position, autoConnectRadius))
 			{
-				Deformer componentInParent = collider.GetComponentInParent<Deformer>();
-				if ((bool)componentInParent && !connections.Any((Connection c) => c.deformer == componentInParent))
+				Deformer deformer = collider.GetComponentInParent<Deformer>();
+				if ((bool)deformer && !connections.Any((Connection c) => c.deformer == deformer))
 				{
-					Attach(componentInParent);
+					Attach(deformer);
 				}
 			}
 		}
@@ -127,30 +126,30 @@ public class Connector : DeformerSystemNode
 		{
 			return;
 		}
-		Vector3 vector = Vector3.zero;
-		float num = 0f;
+		Vector3 center = Vector3.zero;
+		float totalHardness = 0f;
 		foreach (Connection connection in connections)
 		{
-			Vector3 vector2 = connection.deformer.transform.TransformPoint(connection.tracker.position);
-			vector += vector2 * connection.deformer.hardness;
-			num += connection.deformer.hardness;
+			Vector3 position = connection.deformer.transform.TransformPoint(connection.tracker.position);
+			center += position * connection.deformer.hardness;
+			totalHardness += connection.deformer.hardness;
 		}
-		vector /= num;
-		foreach (Connection connection2 in connections)
+		center /= totalHardness;
+		foreach (Connection connection in connections)
 		{
-			Vector3 vector3 = connection2.deformer.transform.TransformPoint(connection2.tracker.position);
-			Vector3 normalized = (vector - vector3).normalized;
-			float magnitude = (vector - vector3).magnitude;
-			connection2.deformer.DeformMagnitude(vector3, normalized, magnitude);
-			connection2.deformation = connection2.tracker.deformationSum;
-			connection2.tracker.lastPosition = connection2.tracker.position;
+			Vector3 position = connection.deformer.transform.TransformPoint(connection.tracker.position);
+			Vector3 direction = (center - position).normalized;
+			float distance = (center - position).magnitude;
+			connection.deformer.DeformMagnitude(position, direction, distance);
+			connection.deformation = connection.tracker.deformationSum;
+			connection.tracker.lastPosition = connection.tracker.position;
 		}
-		base.transform.position = vector;
-		for (int num2 = connections.Count - 1; num2 >= 0; num2--)
+		base.transform.position = center;
+		for (int i = connections.Count - 1; i >= 0; i--)
 		{
-			if (connections[num2].deformation > strength)
+			if (connections[i].deformation > strength)
 			{
-				Detach(connections[num2].deformer);
+				Detach(connections[i].deformer);
 			}
 		}
 		if (connections.Count <= 1)

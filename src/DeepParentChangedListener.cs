@@ -53,10 +53,10 @@ public class DeepParentChangedListener : MonoBehaviour
 		{
 			return;
 		}
-		DeepParentChangedListener deepParentChangedListener = parent;
+		DeepParentChangedListener oldParent = parent;
 		if (onParentChanged != null)
 		{
-			onParentChanged((!deepParentChangedListener) ? null : deepParentChangedListener.transform, base.transform.parent, 0);
+			onParentChanged((!oldParent) ? null : oldParent.transform, base.transform.parent, 0);
 		}
 		if ((bool)base.transform.parent)
 		{
@@ -68,9 +68,9 @@ public class DeepParentChangedListener : MonoBehaviour
 		{
 			parent = null;
 		}
-		if ((bool)deepParentChangedListener)
+		if ((bool)oldParent)
 		{
-			deepParentChangedListener.OnParentChanged -= DeepParentChanged;
+			oldParent.OnParentChanged -= DeepParentChanged;
 		}
 	}
 

@@ -142,8 +142,7 @@ public class Deformer : DeformerBase
 	private void Start()
 	{
 		meshFilterVertices = Array.ConvertAll(meshFilters, (MeshFilter m) => m.mesh.vertices);
-		MeshCollider[] array = meshColliders;
-		foreach (MeshCollider meshCollider in array)
+		foreach (MeshCollider meshCollider in meshColliders)
 		{
 			meshCollider.sharedMesh = UnityEngine.Object.Instantiate(meshCollider.sharedMesh);
 		}
@@ -233,20 +232,18 @@ public class Deformer : DeformerBase
 	private void CalculateMassDistribution()
 	{
 		massDistributionsBuffer.Clear();
-		MeshCollider[] array = meshColliders;
-		foreach (MeshCollider meshCollider in array)
+		foreach (MeshCollider meshCollider in meshColliders)
 		{
 			Mesh sharedMesh = meshCollider.sharedMesh;
-			MassDistribution massDistribution = MassDistribution.FromMesh(sharedMesh.vertices, sharedMesh.triangles, 1f);
-			massDistribution.Transform(base.transform.worldToLocalMatrix * meshCollider.transform.localToWorldMatrix);
-			massDistributionsBuffer.Add(massDistribution);
+			MassDistribution meshMassDistribution = MassDistribution.FromMesh(sharedMesh.vertices, sharedMesh.triangles, 1f);
+			meshMassDistribution.Transform(base.transform.worldToLocalMatrix * meshCollider.transform.localToWorldMatrix);
+			massDistributionsBuffer.Add(meshMassDistribution);
 		}
-		CapsuleCollider[] array2 = capsuleColliders;
-		foreach (CapsuleCollider capsuleCollider in array2)
+		foreach (CapsuleCollider capsuleCollider in capsuleColliders)
 		{
-			MassDistribution massDistribution2 = MassDistribution.FromCapsule(capsuleCollider.direction, capsuleCollider.center, capsuleCollider.radius, capsuleCollider.height, 1f);
-			massDistribution2.Transform(base.transform.worldToLocalMatrix * capsuleCollider.transform.localToWorldMatrix);
-			massDistributionsBuffer.Add(massDistribution2);
+			MassDistribution capsuleMassDistribution = MassDistribution.FromCapsule(capsuleCollider.direction, capsuleCollider.center, capsuleCollider.radius, capsuleCollider.height, 1f);
+			capsuleMassDistribution.Transform(base.transform.worldToLocalMatrix * capsuleCollider.transform.localToWorldMatrix);
+			massDistributionsBuffer.Add(capsuleMassDistribution);
 		}
 		massDistribution = MassDistribution.Sum(massDistributionsBuffer);
 		if (useMassAsDensity)
@@ -282,9 +279,9 @@ public class Deformer : DeformerBase
 		positionListTrackers.RemoveAt(positionListTrackers.FindIndex((PositionListTracker x) => x.positions == positionList));
 	}
 
-	public PositionTracker GetTrackedPosition(Vector3 positionList)
+	public PositionTracker GetTrackedPosition(Vector3 position)
 	{
-		PositionTracker positionTracker = new PositionTracker(positionList);
+		PositionTracker positionTracker = new PositionTracker(position);
 		positionTrackers.Add(positionTracker);
 		return positionTracker;
 	}
@@ -302,13 +299,13 @@ public class Deformer : DeformerBase
 
 	public bool DeformEnergy(Vector3 origin, Vector3 direction, float energy, float size = -1f)
 	{
-		float num = energy / hardness;
-		if (num < deformationThreshhold)
+		float magnitude = energy / hardness;
+		if (magnitude < deformationThreshhold)
 		{
 			return false;
 		}
 		totalEnergyApplied += energy;
-		totalDeformation += num;
+		totalDeformation += magnitude;
 		if (size < 0f)
 		{
 			size = deformationSize;
@@ -316,73 +313,71 @@ public class Deformer : DeformerBase
 		size += totalDeformation * deformationSizeIncreaseFactor;
 		for (int i = 0; i < meshFilters.Length; i++)
 		{
-			Transform transform = meshFilters[i].transform;
-			Vector3[] array = meshFilterVertices[i];
-			for (int j = 0; j < array.Length; j++)
+			Transform meshFilterTransform = meshFilters[i].transform;
+			Vector3[] vertices = meshFilterVertices[i];
+			for (int j = 0; j < vertices.Length; j++)
 			{
-				array[j] = transform.InverseTransformPoint(DeformDirected(transform.TransformPoint(array[j]), origin, direction, num, size));
+				vertices[j] = meshFilterTransform.InverseTransformPoint(DeformDirected(meshFilterTransform.TransformPoint(vertices[j]), origin, direction, magnitude, size));
 			}
 		}
 		for (int k = 0; k < meshColliders.Length; k++)
 		{
-			Transform transform2 = meshColliders[k].transform;
-			Vector3[] array2 = meshColliderVertices[k];
-			for (int l = 0; l < array2.Length; l++)
+			Transform meshColliderTransform = meshColliders[k].transform;
+			Vector3[] vertices = meshColliderVertices[k];
+			for (int l = 0; l < vertices.Length; l++)
 			{
-				array2[l] = transform2.InverseTransformPoint(DeformDirected(transform2.TransformPoint(array2[l]), origin, direction, num, size));
+				vertices[l] = meshColliderTransform.InverseTransformPoint(DeformDirected(meshColliderTransform.TransformPoint(vertices[l]), origin, direction, magnitude, size));
 			}
 		}
 		foreach (PositionListTracker positionListTracker in positionListTrackers)
 		{
 			for (int m = 0; m < positionListTracker.positions.Count; m++)
 			{
-				positionListTracker.positions[m] = positionListTracker.transform.InverseTransformPoint(DeformDirected(positionListTracker.transform.TransformPoint(positionListTracker.positions[m]), origin, direction, num, size));
+				positionListTracker.positions[m] = positionListTracker.transform.InverseTransformPoint(DeformDirected(positionListTracker.transform.TransformPoint(positionListTracker.positions[m]), origin, direction, magnitude, size));
 			}
 		}
-		CapsuleCollider[] array3 = capsuleColliders;
-		foreach (CapsuleCollider capsuleCollider in array3)
+		foreach (CapsuleCollider capsuleCollider in capsuleColliders)
 		{
-			Vector3 zero = Vector3.zero;
-			zero[capsuleCollider.direction] = 1f;
+			Vector3 axis = Vector3.zero;
+			axis[capsuleCollider.direction] = 1f;
 			capsuleCollider.height -= capsuleCollider.radius * 2f;
-			Vector3 v = capsuleCollider.transform.TransformPoint(capsuleCollider.center - zero * capsuleCollider.height / 2f);
-			Vector3 v2 = capsuleCollider.transform.TransformPoint(capsuleCollider.center + zero * capsuleCollider.height / 2f);
-			v = DeformDirected(v, origin, direction, num, size);
-			v2 = DeformDirected(v2, origin, direction, num, size);
+			Vector3 start = capsuleCollider.transform.TransformPoint(capsuleCollider.center - axis * capsuleCollider.height / 2f);
+			Vector3 end = capsuleCollider.transform.TransformPoint(capsuleCollider.center + axis * capsuleCollider.height / 2f);
+			start = DeformDirected(start, origin, direction, magnitude, size);
+			end = DeformDirected(end, origin, direction, magnitude, size);
 			switch (capsuleCollider.direction)
 			{
 			case 0:
-				capsuleCollider.transform.right = v2 - v;
+				capsuleCollider.transform.right = end - start;
 				break;
 			case 1:
-				capsuleCollider.transform.up = v2 - v;
+				capsuleCollider.transform.up = end - start;
 				break;
 			case 2:
-				capsuleCollider.transform.forward = v2 - v;
+				capsuleCollider.transform.forward = end - start;
 				break;
 			}
-			v = capsuleCollider.transform.InverseTransformPoint(v);
-			v2 = capsuleCollider.transform.InverseTransformPoint(v2);
-			float num2 = (v2 - v)[capsuleCollider.direction];
-			if (num2 != 0f)
+			start = capsuleCollider.transform.InverseTransformPoint(start);
+			end = capsuleCollider.transform.InverseTransformPoint(end);
+			float length = (end - start)[capsuleCollider.direction];
+			if (length != 0f)
 			{
-				capsuleCollider.radius = capsuleCollider.radius * capsuleCollider.height / num2;
+				capsuleCollider.radius = capsuleCollider.radius * capsuleCollider.height / length;
 			}
-			capsuleCollider.height = num2;
+			capsuleCollider.height = length;
 			capsuleCollider.height += capsuleCollider.radius * 2f;
-			capsuleCollider.center = (v + v2) / 2f;
+			capsuleCollider.center = (start + end) / 2f;
 		}
 		foreach (PositionTracker positionTracker in positionTrackers)
 		{
-			Vector3 vector = base.transform.TransformPoint(positionTracker.position);
-			Vector3 vector2 = DeformDirected(vector, origin, direction, num, size);
-			positionTracker.position = base.transform.InverseTransformPoint(vector2);
-			positionTracker.deformationSum += (vector2 - vector).magnitude;
+			Vector3 position = base.transform.TransformPoint(positionTracker.position);
+			Vector3 deformedPosition = DeformDirected(position, origin, direction, magnitude, size);
+			positionTracker.position = base.transform.InverseTransformPoint(deformedPosition);
+			positionTracker.deformationSum += (deformedPosition - position).magnitude;
 		}
-		Transform[] array4 = childrenToTranslate;
-		foreach (Transform transform3 in array4)
+		foreach (Transform child in childrenToTranslate)
 		{
-			transform3.position = DeformDirected(transform3.position, origin, direction, num, size);
+			child.position = DeformDirected(child.position, origin, direction, magnitude, size);
 		}
 		meshFiltersDirty = true;
 		collidersDirty = true;
@@ -393,13 +388,13 @@ public class Deformer : DeformerBase
 
 	private Vector3 DeformDirected(Vector3 point, Vector3 origin, Vector3 direction, float magnitude, float size)
 	{
-		Vector3 vector = (point - origin) / size;
-		Vector3 to = Vector3.ProjectOnPlane(vector, direction);
-		float num = Vector3.Dot(vector, direction);
-		float num2 = 1f / (1f + num * num);
-		float num3 = -2f * num / Mathf.Pow(num * num + 1f, 2f);
-		float num4 = 1f / (1f + to.sqrMagnitude * num2);
-		Vector3 vector2 = (-0.5f * to * num3 + num2 * direction) * num4;
-		return point + vector2 * magnitude;
+		Vector3 offset = (point - origin) / size;
+		Vector3 lateral = Vector3.ProjectOnPlane(offset, direction);
+		float depth = Vector3.Dot(offset, direction);
+		float falloff = 1f / (1f + depth * depth);
+		float falloffSlope = -2f * depth / Mathf.Pow(depth * depth + 1f, 2f);
+		float lateralFalloff = 1f / (1f + lateral.sqrMagnitude * falloff);
+		Vector3 displacement = (-0.5f * lateral * falloffSlope + falloff * direction) * lateralFalloff;
+		return point + displacement * magnitude;
 	}
 }
