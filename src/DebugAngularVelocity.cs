@@ -15,7 +15,7 @@ public class DebugAngularVelocity : MonoBehaviour {
     void Update() {
         angularVelocity = GetComponentInParent<Rigidbody>().angularVelocity;
         angularVelocityMagnitude = angularVelocity.magnitude;
-        degreesPerSecond = angularVelocityMagnitude * 180 / Mathf.PI;
+        degreesPerSecond = angularVelocityMagnitude * Mathf.Rad2Deg;
         rpm = angularVelocityMagnitude * 60 / (Mathf.PI * 2);
     }
 }

@@ -81,7 +81,7 @@ public class ElectricMotor : MonoBehaviour {
 
             // Uses maxVelocity in rad/s, so it assumes full speed: 40 N·m at 1200 deg/s gives
             // about 838 W.
-            return Mathf.Abs(torque * maxVelocity * Mathf.PI / 180f);
+            return Mathf.Abs(torque * maxVelocity * Mathf.Deg2Rad);
         }
 
         return 0f;

@@ -26,11 +26,11 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 				{
 					if (instance == null)
 					{
-						instance = (FindObjectOfType<T>());
+						instance = FindObjectOfType<T>();
 
 						if (instance == null)
 						{
-							instance = (new GameObject("[" + typeof(T).Name + "]").AddComponent<T>());
+							instance = new GameObject("[" + typeof(T).Name + "]").AddComponent<T>();
 						}
 
 						DontDestroyOnLoad(instance.gameObject);
